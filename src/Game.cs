@@ -932,9 +932,7 @@ public class Game : MonoBehaviour
                                                     isDanger = true;
                                                 }
                                             }
-                                            // The lower bound is 1 here, not 0, so a free cell in
-                                            // row or column 0 next to the pair is not counted.
-                                            if (j > 1)
+                                            if (j > 0)
                                             {
                                                 var mapBlockObjectTop = Map[i, j - 1];
                                                 var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
@@ -943,7 +941,7 @@ public class Game : MonoBehaviour
                                                     isDanger = true;
                                                 }
                                             }
-                                            if (jNew > 1)
+                                            if (jNew > 0)
                                             {
                                                 var mapBlockObjectTop = Map[kNew, jNew - 1];
                                                 var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
@@ -952,7 +950,7 @@ public class Game : MonoBehaviour
                                                     isDanger = true;
                                                 }
                                             }
-                                            if (i > 1)
+                                            if (i > 0)
                                             {
                                                 var mapBlockObjectTop = Map[i - 1, j];
                                                 var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
@@ -961,7 +959,7 @@ public class Game : MonoBehaviour
                                                     isDanger = true;
                                                 }
                                             }
-                                            if (kNew > 1)
+                                            if (kNew > 0)
                                             {
                                                 var mapBlockObjectTop = Map[kNew - 1, jNew];
                                                 var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
@@ -2000,6 +1998,9 @@ public class Game : MonoBehaviour
         PauseSoundOn.SetActive(!Preferences.IsMuted());
         PauseSoundOff.SetActive(Preferences.IsMuted());
         RemoveAdsButton.SetActive(Preferences.HasAds());
+        SunButton.SetActive(Preferences.NightMode != 0);
+        MoonButton.SetActive(Preferences.NightMode == 0);
+        DoubleCoinsButton.SetActive(!Preferences.HasDoubleCoins());
     }
 
     public void UIRateIt()
@@ -2082,19 +2083,19 @@ public class Game : MonoBehaviour
 
     /// <summary>
     /// Escape pauses or resumes during play. It leaves from the continue panel, and quits from the
-    /// title. The pause panel is checked first because it is shown on top of the game panel.
+    /// title. The continue panel is checked first because the game panel stays active under it.
     /// </summary>
     private void UICheckEscButton()
     {
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            if (UIPausePanel.activeSelf || UIGamePanel.activeSelf)
-            {
-                UIPause();
-            }
-            else if (ContinuePanel.activeSelf)
+            if (ContinuePanel.activeSelf)
             {
                 UIBackHome();
+            }
+            else if (UIPausePanel.activeSelf || UIGamePanel.activeSelf)
+            {
+                UIPause();
             }
             else if (UITitlePanel.activeSelf)
             {

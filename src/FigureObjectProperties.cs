@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks a figure's container.
+/// </summary>
+public class FigureObjectProperties : MonoBehaviour
+{
+}

@@ -1,0 +1,1 @@
+banner:test-banner-1,int1:test-interstitial-1,int2:test-interstitial-2,video:test-video-1
