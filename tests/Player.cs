@@ -1,6 +1,8 @@
 using System;
 using Xunit;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -55,5 +57,53 @@ public static class Player
         }
         Assert.DoesNotContain("Exception", printed.ToString());
         return printed.ToString();
+    }
+
+    /// <summary>
+    /// Lays tiles on the board, as a revive does: one string a row, the top row (y 4) first, '.'
+    /// for a free cell.
+    /// </summary>
+    public static void Board(params string[] rows)
+    {
+        for (var y = 0; y < 5; y++)
+        {
+            for (var x = 0; x < 5; x++)
+            {
+                var cell = Game.Instance.Map[x, y].GetComponent<MapBlock>();
+                UnityEngine.Object.Destroy(cell.LinkedBlock);
+                cell.LinkedBlock = null;
+                cell.IsOccupied = rows[4 - y][x] != '.';
+                if (cell.IsOccupied)
+                {
+                    cell.LinkedBlock = Game.Instance.BuildBlock(rows[4 - y][x] - '0');
+                    cell.LinkedBlock.transform.position = cell.Center;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Replaces the next figure with one of these values, built as the game builds it.
+    /// </summary>
+    public static void Deal(params int[] values)
+    {
+        UnityEngine.Object.Destroy(Game.Instance.NextFigure);
+        var build = typeof(Game).GetMethod(values.Length == 1 ? "BuildSingleContainer" : "BuildDoubleContainer",
+            BindingFlags.NonPublic | BindingFlags.Instance);
+        Game.Instance.NextFigure = (GameObject) build.Invoke(Game.Instance, values.Cast<object>().ToArray());
+        Do("wait 0");
+    }
+
+    /// <summary>
+    /// The screen's picture of the board, from rows written as for Board.
+    /// </summary>
+    public static string Picture(params string[] rows)
+    {
+        return string.Join("\n", rows.Select((row, i) => (4 - i) + " | " + string.Join(" ", row.ToCharArray())));
+    }
+
+    public static string Prefs()
+    {
+        return File.ReadAllText(Environment.GetEnvironmentVariable("PLAYERPREFS"));
     }
 }
