@@ -71,6 +71,7 @@ public static class Scene
                 Fill(mLast, name, child);
             }
         }
+        game.CoinsX2TextGame.text = "x2";
         game.Trash.AddComponent<Animator>();
         game.Hand.AddComponent<Animator>();
         game.ParticlesHighScore.AddComponent<ParticleSystem>();

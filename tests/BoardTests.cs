@@ -5,8 +5,6 @@ using Xunit;
 
 public class BoardTests
 {
-    private static readonly string[] FullBut40 = { "12345", "34512", "51234", "23451", "4512." };
-
     private static void Play(string prefs = "")
     {
         Player.Start("demowatched=1 " + prefs);
@@ -170,9 +168,7 @@ public class BoardTests
     public void GameOverOffersToContinueAndSaves()
     {
         Play("coins=400 bestscore=0");
-        Player.Board(FullBut40);
-        Player.Deal(6);
-        var screen = Player.Do("drag 2 -2 4 -0.75");
+        var screen = Player.FillTheBoard();
         Assert.Contains("ContinuePanel", screen);
         Assert.Contains("[social] score 0 reported", screen);
         Assert.Contains("coins=400", Player.Prefs());
@@ -186,9 +182,7 @@ public class BoardTests
         Assert.True(Free(1, 1) && Free(2, 1) && Free(3, 1) && Free(1, 2) && Free(2, 2) && Free(3, 2));
 
         // After a revive the next game over goes straight to the title.
-        Player.Board(FullBut40);
-        Player.Deal(6);
-        screen = Player.Do("drag 2 -2 4 -0.75");
+        screen = Player.FillTheBoard();
         Assert.Contains("UITitlePanel", screen);
         Assert.DoesNotContain("ContinuePanel", screen);
     }
@@ -197,21 +191,15 @@ public class BoardTests
     public void GameOverRestartsOrGoesHome()
     {
         Play();
-        Player.Board(FullBut40);
-        Player.Deal(6);
-        Player.Do("drag 2 -2 4 -0.75");
+        Player.FillTheBoard();
         var screen = Player.Do("click UIRestartGame");
         Assert.DoesNotContain("ContinuePanel", screen);
         Assert.Contains(Player.Picture(".....", ".....", ".....", ".....", "....."), screen);
 
-        Player.Board(FullBut40);
-        Player.Deal(6);
-        Assert.Contains("UITitlePanel", Player.Do("drag 2 -2 4 -0.75"));
+        Assert.Contains("UITitlePanel", Player.FillTheBoard());
 
         Player.Do("click UIStartGame");
-        Player.Board(FullBut40);
-        Player.Deal(6);
-        Player.Do("drag 2 -2 4 -0.75");
+        Player.FillTheBoard();
         screen = Player.Do("click UIBackHome");
         Assert.Contains("UITitlePanel", screen);
         Assert.DoesNotContain("ContinuePanel", screen);
@@ -244,9 +232,7 @@ public class BoardTests
         Play();
         Assert.Contains("UIPausePanel", Player.Do("key escape"));
         Assert.DoesNotContain("UIPausePanel", Player.Do("key escape"));
-        Player.Board(FullBut40);
-        Player.Deal(6);
-        Player.Do("drag 2 -2 4 -0.75");
+        Player.FillTheBoard();
         var screen = Player.Do("key escape");
         Assert.Contains("UITitlePanel", screen);
         Assert.DoesNotContain("ContinuePanel", screen);

@@ -102,6 +102,16 @@ public static class Player
         return string.Join("\n", rows.Select((row, i) => (4 - i) + " | " + string.Join(" ", row.ToCharArray())));
     }
 
+    /// <summary>
+    /// Fills the board but (4, 0) with tiles that cannot merge, and places a 6 there.
+    /// </summary>
+    public static string FillTheBoard()
+    {
+        Board("12345", "34512", "51234", "23451", "4512.");
+        Deal(6);
+        return Do("drag 2 -2 4 -0.75");
+    }
+
     public static string Prefs()
     {
         return File.ReadAllText(Environment.GetEnvironmentVariable("PLAYERPREFS"));
