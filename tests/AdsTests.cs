@@ -9,11 +9,6 @@ public class AdsTests
         return Player.Start(prefs, AdConfigServer.Serve(ids));
     }
 
-    private static string Shown(string screen)
-    {
-        return screen.Substring(screen.LastIndexOf("shown:")).Split('\n')[0] + " ";
-    }
-
     [Fact]
     public void IdsFromTheConfigServerShowTheBannerAndTheVideoButton()
     {
@@ -21,7 +16,7 @@ public class AdsTests
         Assert.Equal("/ads/ads.com.example.dominoes.php", AdConfigServer.LastPath);
         Assert.Contains("[analytics] flex_ads", screen);
         Assert.Contains("[ads] banner b1 shown", screen);
-        Assert.Contains("VideoAdsButton ", Shown(screen));
+        Assert.Contains("VideoAdsButton ", Player.Shown(screen));
     }
 
     [Fact]
@@ -30,11 +25,11 @@ public class AdsTests
         var screen = Start("", "size:big,banner:b1,int1,video:v1");
         Assert.Contains("[ads] banner b1 shown", screen);
         Assert.DoesNotContain("flex_ads", screen);
-        Assert.DoesNotContain("VideoAdsButton ", Shown(screen));
+        Assert.DoesNotContain("VideoAdsButton ", Player.Shown(screen));
 
         screen = Player.Start("", "http://127.0.0.1:1");
         Assert.DoesNotContain("[ads]", screen);
-        Assert.DoesNotContain("VideoAdsButton ", Shown(screen));
+        Assert.DoesNotContain("VideoAdsButton ", Player.Shown(screen));
     }
 
     [Fact]
@@ -44,7 +39,7 @@ public class AdsTests
         var screen = Player.Do("click UIRewardedVideoForCoins");
         Assert.Contains("[ads] rewarded video v1 shown", screen);
         Assert.Contains("CoinsTextTitle=105", screen);
-        Assert.DoesNotContain("VideoAdsButton ", Shown(screen));
+        Assert.DoesNotContain("VideoAdsButton ", Player.Shown(screen));
         screen = Player.Do("click UIRewardedVideoForCoins");
         Assert.DoesNotContain("[ads]", screen);
         Assert.Contains("CoinsTextTitle=105", screen);
@@ -56,7 +51,7 @@ public class AdsTests
         Start("demowatched=1 coins=600");
         var screen = Player.Do("click UIStartGame", "click UIRewardedVideoFor2xOneGame");
         Assert.Contains("CoinsX2TextGame", screen);
-        Assert.DoesNotContain("VideoAdsButton2x", Shown(screen));
+        Assert.DoesNotContain("VideoAdsButton2x", Player.Shown(screen));
         Player.Board(".....", ".....", ".....", "11...", ".....");
         Player.Deal(1);
         Assert.Contains("CoinsTextGame=606", Player.Do("drag 2 -2 2 0.25"));
@@ -65,7 +60,7 @@ public class AdsTests
         // Three 7s and six tiles around them, all doubled.
         Assert.Contains("CoinsTextGame=124", Player.Do("click UIContinueForCoins"));
         Player.FillTheBoard();
-        Assert.DoesNotContain("CoinsX2TextGame", Shown(Player.Do("click UIStartGame")));
+        Assert.DoesNotContain("CoinsX2TextGame", Player.Shown(Player.Do("click UIStartGame")));
     }
 
     [Fact]

@@ -112,6 +112,14 @@ public static class Player
         return Do("drag 2 -2 4 -0.75");
     }
 
+    /// <summary>
+    /// The last screen's line of shown panels and buttons.
+    /// </summary>
+    public static string Shown(string screen)
+    {
+        return screen.Substring(screen.LastIndexOf("shown:")).Split('\n')[0] + " ";
+    }
+
     public static string Prefs()
     {
         return File.ReadAllText(Environment.GetEnvironmentVariable("PLAYERPREFS"));
