@@ -16,6 +16,11 @@ public static class Host
     private const float FrameTime = 1f / 60;
     private const int MaxSettleFrames = 1200;
 
+    /// <summary>
+    /// The popups whose close buttons the scene wires to hide them.
+    /// </summary>
+    private static readonly string[] ClosablePopups = { "PopupShop", "PopupTrash", "RelatedGames1" };
+
     public static void Main()
     {
         Scene.Build();
@@ -55,6 +60,9 @@ public static class Host
                     Frame(point, true, false);
                     Frame(point, false, true);
                     break;
+                case "close" when Array.IndexOf(ClosablePopups, words[1]) >= 0:
+                    ((GameObject)typeof(Game).GetField(words[1]).GetValue(Game.Instance)).SetActive(false);
+                    break;
                 case "key" when words[1] == "escape":
                     Engine.Key(KeyCode.Escape);
                     break;
@@ -70,7 +78,8 @@ public static class Host
         }
         catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
         {
-            return "commands: click METHOD [N], drag X1 Y1 X2 Y2, tap X Y, key escape, wait SECONDS";
+            return "commands: click METHOD [N], drag X1 Y1 X2 Y2, tap X Y, key escape, wait SECONDS, close " +
+                   string.Join("|", ClosablePopups);
         }
         Settle();
         return Screen();

@@ -17,6 +17,7 @@ public class ShopTests
         Assert.Contains("CoinsTextTitle=7 ", screen);
         Assert.Contains("PopupShop SunButton RemoveAdsButton DoubleCoinsButton", Player.Shown(screen));
         Assert.DoesNotContain("=1", Player.Prefs());
+        Assert.DoesNotContain("PopupShop", Player.Shown(Player.Do("close PopupShop")));
     }
 
     [Fact]
