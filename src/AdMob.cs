@@ -66,6 +66,7 @@ public class AdMob
             videoKind = kind;
             Game.Instance.VideoAdsButton.SetActive(false);
             video.Show();
+            video.Load();
         }
     }
 

@@ -35,21 +35,21 @@ public class AdsTests
     [Fact]
     public void VideoForCoinsPaysOnlyWhenLoaded()
     {
-        Start("coins=5");
-        var screen = Player.Do("click UIRewardedVideoForCoins");
-        Assert.Contains("[ads] rewarded video v1 shown", screen);
-        Assert.Contains("CoinsTextTitle=105", screen);
+        var screen = Start("coins=5", "banner:b1,int1:i1,int2:i2");
         Assert.DoesNotContain("VideoAdsButton ", Player.Shown(screen));
-        screen = Player.Do("click UIRewardedVideoForCoins");
-        Assert.DoesNotContain("[ads]", screen);
-        Assert.Contains("CoinsTextTitle=105", screen);
+        screen = Player.Do("click UIRewardedVideoForCoins", "click UIStartGame", "click UIRewardedVideoFor2xOneGame");
+        Assert.DoesNotContain("[ads] rewarded", screen);
+        Assert.Contains("CoinsTextTitle=5 ", screen);
+        Assert.DoesNotContain("CoinsX2TextGame", Player.Shown(screen));
     }
 
     [Fact]
-    public void VideoFor2xDoublesCoinsThroughARevive()
+    public void VideoAfterAVideoDoublesCoinsThroughARevive()
     {
-        Start("demowatched=1 coins=600");
+        Start("demowatched=1 coins=500");
+        Assert.Contains("CoinsTextTitle=600 ", Player.Do("click UIRewardedVideoForCoins"));
         var screen = Player.Do("click UIStartGame", "click UIRewardedVideoFor2xOneGame");
+        Assert.Contains("[ads] rewarded video v1 shown", screen);
         Assert.Contains("CoinsX2TextGame", screen);
         Assert.DoesNotContain("VideoAdsButton2x", Player.Shown(screen));
         Player.Board(".....", ".....", ".....", "11...", ".....");
