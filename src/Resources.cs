@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Score, best score and coins. Coins and the best score are kept in PlayerPrefs.
+/// Score, best score and coins. Coins and the best score are kept in PlayerPrefs; the coins reach
+/// them each time they change.
 /// </summary>
 public static class Resources
 {
@@ -44,6 +45,7 @@ public static class Resources
             count *= 2;
         }
         Coins += count;
+        PlayerPrefs.SetInt("coins", Coins);
     }
 
     /// <summary>
@@ -56,11 +58,13 @@ public static class Resources
             return false;
         }
         Coins -= count;
+        PlayerPrefs.SetInt("coins", Coins);
         return true;
     }
 
     public static void AddCoinsFromVideo()
     {
         Coins += VideoReward;
+        PlayerPrefs.SetInt("coins", Coins);
     }
 }

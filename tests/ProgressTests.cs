@@ -82,4 +82,12 @@ public class ProgressTests
         Player.Deal(7);
         Assert.DoesNotContain("BlackHoleHelp", Player.Do("drag 2 -2 0 3.25"));
     }
+
+    [Fact]
+    public void CoinsFromAVideoHoldAfterAQuit()
+    {
+        Player.Start("", AdConfigServer.Serve("video:v1"));
+        Player.Do("click UIRewardedVideoForCoins", "key escape");
+        Assert.Contains("CoinsTextTitle=100 ", Player.Restart());
+    }
 }
