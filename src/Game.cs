@@ -1615,6 +1615,7 @@ public class Game : MonoBehaviour
     /// <summary>
     /// Lerps the figure by the given angle over inTime seconds. At the end it sets the angle
     /// exactly to the starting z minus 90, so frame-time steps never leave a rotation off the grid.
+    /// A figure placed, and so destroyed, before the end just stops the rotation.
     /// Tutorial step 3 moves on only after the rotation finishes.
     /// </summary>
     IEnumerator RotateMe(GameObject obj, Vector3 byAngles, float inTime)
@@ -1626,12 +1627,15 @@ public class Game : MonoBehaviour
         }
         var fromAngle = obj.transform.rotation;
         var toAngle = Quaternion.Euler(obj.transform.eulerAngles + byAngles);
-        for (var t = 0f; t < 1; t += Time.deltaTime/inTime)
+        for (var t = 0f; t < 1 && obj != null; t += Time.deltaTime/inTime)
         {
             obj.transform.rotation = Quaternion.Lerp(fromAngle, toAngle, t);
             yield return null;
         }
-        obj.transform.eulerAngles = new Vector3(0, 0, startRotation - 90);
+        if (obj != null)
+        {
+            obj.transform.eulerAngles = new Vector3(0, 0, startRotation - 90);
+        }
         startRotation = -1;
         isRotating = false;
         if (!Preferences.HasDemoWatched())
@@ -1838,6 +1842,7 @@ public class Game : MonoBehaviour
             }
         }
         ContinuePanel.SetActive(false);
+        ContinueRevive = false;
         ContinueRestart = true;
         Cleanup();
         StartGame();
@@ -1878,7 +1883,7 @@ public class Game : MonoBehaviour
     /// </summary>
     public void UITrashFigure()
     {
-        if (IsPaused)
+        if (IsPaused || CurrentState != GameState.PlayerTurn)
         {
             return;
         }
@@ -1898,7 +1903,7 @@ public class Game : MonoBehaviour
 
     public void TrashFigureNow()
     {
-        if (IsPaused)
+        if (IsPaused || CurrentState != GameState.PlayerTurn)
         {
             return;
         }

@@ -162,6 +162,10 @@ public class BoardTests
         Resources.Coins = 200;
         Assert.Contains("CoinsTextGame=0", Player.Do("drag 2 -2 0 -2"));
         Assert.True(figure == null);
+
+        Resources.Coins = 200;
+        Player.FillTheBoard();
+        Assert.DoesNotContain("[sound] SpendCoins", Player.Do("click UITrashFigure", "click TrashFigureNow"));
     }
 
     [Fact]
@@ -180,6 +184,9 @@ public class BoardTests
         Assert.Contains("[sound] Exploded", screen);
         Assert.Contains("CoinsTextGame=109", screen);
         Assert.True(Free(1, 1) && Free(2, 1) && Free(3, 1) && Free(1, 2) && Free(2, 2) && Free(3, 2));
+        screen = Player.Do("click UIPause", "click UIRestartGame");
+        Assert.Contains("ScoreTextGame=0", screen);
+        Assert.Contains(Player.Picture(".....", ".....", ".....", ".....", "....."), screen);
 
         // After a revive the next game over goes straight to the title.
         screen = Player.FillTheBoard();
