@@ -688,7 +688,7 @@ public class Game : MonoBehaviour
     /// </summary>
     public GameObject BuildBlock(int value)
     {
-        var block = (GameObject) Instantiate(BlockPrefab, Vector2.zero, Quaternion.identity);
+        var block = Instantiate(BlockPrefab, Vector2.zero, Quaternion.identity);
         block.AddComponent<BlockProperties>();
         block.SetActive(true);
         var blockProperties = block.GetComponent<BlockProperties>();
@@ -756,7 +756,7 @@ public class Game : MonoBehaviour
 
     private GameObject BuildSingleContainer(int value1)
     {
-        var container = (GameObject) Instantiate(FigurePrefab, FigureStartPosition, Quaternion.identity);
+        var container = Instantiate(FigurePrefab, FigureStartPosition, Quaternion.identity);
         container.SetActive(false);
         container.AddComponent<FigureObjectProperties>();
         var leftBlock = BuildBlock(value1);
@@ -770,7 +770,7 @@ public class Game : MonoBehaviour
     /// </summary>
     private GameObject BuildDoubleContainer(int value1, int value2)
     {
-        var container = (GameObject) Instantiate(FigurePrefab, FigureStartPosition, Quaternion.identity);
+        var container = Instantiate(FigurePrefab, FigureStartPosition, Quaternion.identity);
         container.SetActive(false);
         container.AddComponent<FigureObjectProperties>();
         var leftBlock = BuildBlock(value1);
@@ -797,7 +797,7 @@ public class Game : MonoBehaviour
         {
             for (var j = 0; j < 5; j++)
             {
-                var mapBlockObject = (GameObject) Instantiate(CellPrefab, new Vector2(i, j), Quaternion.identity);
+                var mapBlockObject = Instantiate(CellPrefab, new Vector2(i, j), Quaternion.identity);
                 mapBlockObject.SetActive(true);
                 mapBlockObject.AddComponent<MapBlock>();
                 var mapBlock = mapBlockObject.GetComponent<MapBlock>();
@@ -1213,7 +1213,7 @@ public class Game : MonoBehaviour
         {
             foreach (var anim in anims)
             {
-                var animObj = (GameObject) Instantiate(anim.Obj);
+                var animObj = Instantiate(anim.Obj);
                 animObj.transform.position = new Vector2(mb.Center.x + anim.X, mb.Center.y + anim.Y);
                 // The animation shows the colour of the tile being created. Colors has nine
                 // entries, so val + 1 stays in range up to value 7.
@@ -1304,7 +1304,7 @@ public class Game : MonoBehaviour
                 // in the 3x3 square around mb is emptied and pays one coin. The blast animation
                 // takes ownership of the removed tiles as Zombies, so they are not destroyed here.
                 Audio.Instance.PlayExploded();
-                var blast = (GameObject)Instantiate(Blast);
+                var blast = Instantiate(Blast);
                 var blastAnimation = blast.GetComponent<BlastAnimation>();
                 for (int k = X - 1; k <= X + 1; k++)
                 {
@@ -1434,7 +1434,7 @@ public class Game : MonoBehaviour
             Vector3 objPosition;
             if (Input.touchCount > 0)
             {
-                objPosition = Camera.main.ScreenToWorldPoint((Vector3) Input.touches[0].position);
+                objPosition = Camera.main.ScreenToWorldPoint(Input.touches[0].position);
             }
             else
             {

@@ -159,14 +159,14 @@ public class MLast : MonoBehaviour
     {
         // playing an animation to merge it
         GameObject blockMerge = Instantiate(Game.Instance.LR1);
-        blockMerge.transform.position = new Vector2(middle.x, middle.y);
+        blockMerge.transform.position = middle;
         blockMerge.GetComponent<MergeAnimation>().Color = Game.Instance.Colors[7];
         blockMerge.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 99;
         blockMerge.transform.GetChild(1).GetComponent<SpriteRenderer>().sortingOrder = 99;
 
         // playing an animation to merge it
         GameObject blockMerge2 = Instantiate(Game.Instance.RL1);
-        blockMerge2.transform.position = new Vector2(middle.x, middle.y);
+        blockMerge2.transform.position = middle;
         blockMerge2.GetComponent<MergeAnimation>().Color = Game.Instance.Colors[7];
         blockMerge2.transform.GetChild(0).GetComponent<SpriteRenderer>().sortingOrder = 99;
         blockMerge2.transform.GetChild(1).GetComponent<SpriteRenderer>().sortingOrder = 99;

@@ -60,12 +60,12 @@ namespace UnityEngine
             return (T) (Object) Engine.Copy((GameObject) (Object) original);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            var copy = Engine.Copy((GameObject) original);
+            var copy = Engine.Copy((GameObject) (Object) original);
             copy.transform.position = position;
             copy.transform.rotation = rotation;
-            return copy;
+            return (T) (Object) copy;
         }
     }
 
