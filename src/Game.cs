@@ -64,8 +64,7 @@ public class Game : MonoBehaviour
 
     //------> GAME LOGIC
 
-    private const int
-    GridSize = 5;
+    private const int GridSize = 5;
     public GameObject[,] Map = new GameObject[GridSize, GridSize];
     public GameState CurrentState = GameState.Initializing;
     public GameObject NextFigure;
@@ -297,9 +296,9 @@ public class Game : MonoBehaviour
         MaxValueNow = 0;
         var isGameOver = true;
         var canFit2 = false;
-        for (var i = 0; i < 5; i++)
+        for (var i = 0; i < GridSize; i++)
         {
-            for (var j = 0; j < 5; j++)
+            for (var j = 0; j < GridSize; j++)
             {
                 var mapBlockObject = Map[i, j];
                 var mapBlock = mapBlockObject.GetComponent<MapBlock>();
@@ -793,9 +792,9 @@ public class Game : MonoBehaviour
     /// </summary>
     private void InitGame()
     {
-        for (var i = 0; i < 5; i++)
+        for (var i = 0; i < GridSize; i++)
         {
-            for (var j = 0; j < 5; j++)
+            for (var j = 0; j < GridSize; j++)
             {
                 var mapBlockObject = Instantiate(CellPrefab, new Vector2(i, j), Quaternion.identity);
                 mapBlockObject.SetActive(true);
@@ -875,9 +874,9 @@ public class Game : MonoBehaviour
                     {
                         dangers[j] = false;
                     }
-                    for (var i = 0; i < 5; i++)
+                    for (var i = 0; i < GridSize; i++)
                     {
-                        for (var j = 0; j < 5; j++)
+                        for (var j = 0; j < GridSize; j++)
                         {
                             var mapBlockObject = Map[i, j];
                             var mapBlock = mapBlockObject.GetComponent<MapBlock>();
@@ -903,7 +902,7 @@ public class Game : MonoBehaviour
                                         var kNew = i + l;
                                         var jNew = j + m;
 
-                                        if ((kNew < 0) || (jNew < 0) || (kNew >= 5) || (jNew >= 5))
+                                        if ((kNew < 0) || (jNew < 0) || (kNew >= GridSize) || (jNew >= GridSize))
                                         {
                                             continue;
                                         }
@@ -1310,7 +1309,7 @@ public class Game : MonoBehaviour
                 {
                     for (int l = Y - 1; l <= Y + 1; l++)
                     {
-                        if ((k < 0) || (l < 0) || (k >= 5) || (l >= 5))
+                        if ((k < 0) || (l < 0) || (k >= GridSize) || (l >= GridSize))
                         {
                             continue;
                         }
@@ -1343,7 +1342,7 @@ public class Game : MonoBehaviour
     /// </summary>
     private bool CheckPosition(int x, int y, int val)
     {
-        if ((x < 0) || (y < 0) || (x >= 5) || (y >= 5))
+        if ((x < 0) || (y < 0) || (x >= GridSize) || (y >= GridSize))
         {
             return false;
         }
@@ -1366,9 +1365,9 @@ public class Game : MonoBehaviour
     {
         Stack<Point> stack = new Stack<Point>();
         stack.Push(new Point(initialX, initialY));
-        for (int ii = 0; ii < 5; ii++)
+        for (int ii = 0; ii < GridSize; ii++)
         {
-            for (int jj = 0; jj < 5; jj++)
+            for (int jj = 0; jj < GridSize; jj++)
             {
                 marked[ii, jj] = false;
             }
@@ -1378,7 +1377,7 @@ public class Game : MonoBehaviour
             var point = stack.Pop();
             var x = point.X;
             var y = point.Y;
-            if ((x < 0) || (y < 0) || (x >= 5) || (y >= 5))
+            if ((x < 0) || (y < 0) || (x >= GridSize) || (y >= GridSize))
             {
                 continue;
             }
@@ -1693,9 +1692,9 @@ public class Game : MonoBehaviour
         {
             blocks[i] = SelectedFigure.transform.GetChild(i);
             var block = blocks[i];
-            for (var k = 0; k < 5; k++)
+            for (var k = 0; k < GridSize; k++)
             {
-                for (var j = 0; j < 5; j++)
+                for (var j = 0; j < GridSize; j++)
                 {
                     var mapBlockObject = Map[k, j];
                     var mapBlock = mapBlockObject.GetComponent<MapBlock>();
