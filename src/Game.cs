@@ -83,7 +83,7 @@ public class Game : MonoBehaviour
     private AdMob AdMob;
     private GameServices GameServices;
     private static string packageName = "com.example.dominoes";
-    private static string serverIp = "http://config.example";
+    private static string serverUrl = "http://config.example";
     private float waitTime;
     private float trashTime;
     private int FreeRooms;
@@ -571,11 +571,11 @@ public class Game : MonoBehaviour
         WWW theServerRequest;
         if (DEBUG_MODE)
         {
-            theServerRequest = new WWW(serverIp + "/ads/ads." + packageName + ".debug.php");
+            theServerRequest = new WWW(serverUrl + "/ads/ads." + packageName + ".debug.php");
         }
         else
         {
-            theServerRequest = new WWW(serverIp + "/ads/ads." + packageName + ".php");
+            theServerRequest = new WWW(serverUrl + "/ads/ads." + packageName + ".php");
         }
 
         yield return theServerRequest;
@@ -623,7 +623,7 @@ public class Game : MonoBehaviour
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -933,54 +933,54 @@ public class Game : MonoBehaviour
                                             }
                                             if (j > 0)
                                             {
-                                                var mapBlockObjectTop = Map[i, j - 1];
-                                                var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
-                                                if (!mapBlockTop.IsOccupied)
+                                                var mapBlockObjectBottom = Map[i, j - 1];
+                                                var mapBlockBottom = mapBlockObjectBottom.GetComponent<MapBlock>();
+                                                if (!mapBlockBottom.IsOccupied)
                                                 {
                                                     isDanger = true;
                                                 }
                                             }
                                             if (jNew > 0)
                                             {
-                                                var mapBlockObjectTop = Map[kNew, jNew - 1];
-                                                var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
-                                                if (!mapBlockTop.IsOccupied)
+                                                var mapBlockObjectBottom = Map[kNew, jNew - 1];
+                                                var mapBlockBottom = mapBlockObjectBottom.GetComponent<MapBlock>();
+                                                if (!mapBlockBottom.IsOccupied)
                                                 {
                                                     isDanger = true;
                                                 }
                                             }
                                             if (i > 0)
                                             {
-                                                var mapBlockObjectTop = Map[i - 1, j];
-                                                var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
-                                                if (!mapBlockTop.IsOccupied)
+                                                var mapBlockObjectLeft = Map[i - 1, j];
+                                                var mapBlockLeft = mapBlockObjectLeft.GetComponent<MapBlock>();
+                                                if (!mapBlockLeft.IsOccupied)
                                                 {
                                                     isDanger = true;
                                                 }
                                             }
                                             if (kNew > 0)
                                             {
-                                                var mapBlockObjectTop = Map[kNew - 1, jNew];
-                                                var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
-                                                if (!mapBlockTop.IsOccupied)
+                                                var mapBlockObjectLeft = Map[kNew - 1, jNew];
+                                                var mapBlockLeft = mapBlockObjectLeft.GetComponent<MapBlock>();
+                                                if (!mapBlockLeft.IsOccupied)
                                                 {
                                                     isDanger = true;
                                                 }
                                             }
                                             if (i < 4)
                                             {
-                                                var mapBlockObjectTop = Map[i + 1, j];
-                                                var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
-                                                if (!mapBlockTop.IsOccupied)
+                                                var mapBlockObjectRight = Map[i + 1, j];
+                                                var mapBlockRight = mapBlockObjectRight.GetComponent<MapBlock>();
+                                                if (!mapBlockRight.IsOccupied)
                                                 {
                                                     isDanger = true;
                                                 }
                                             }
                                             if (kNew < 4)
                                             {
-                                                var mapBlockObjectTop = Map[kNew + 1, jNew];
-                                                var mapBlockTop = mapBlockObjectTop.GetComponent<MapBlock>();
-                                                if (!mapBlockTop.IsOccupied)
+                                                var mapBlockObjectRight = Map[kNew + 1, jNew];
+                                                var mapBlockRight = mapBlockObjectRight.GetComponent<MapBlock>();
+                                                if (!mapBlockRight.IsOccupied)
                                                 {
                                                     isDanger = true;
                                                 }
@@ -1743,18 +1743,18 @@ public class Game : MonoBehaviour
         else if (DemoStep == 4)
         {
             // At step 4 the two halves may land in either order on (3, 1) and (3, 2).
-            bool flag = false;
+            bool onTargetCells = false;
             if ((rooms[0].Position.X == 3) && (rooms[0].Position.Y == 2) && (rooms[1].Position.X == 3) &&
                 (rooms[1].Position.Y == 1))
             {
-                flag = true;
+                onTargetCells = true;
             }
             if ((rooms[1].Position.X == 3) && (rooms[1].Position.Y == 2) && (rooms[0].Position.X == 3) &&
                 (rooms[0].Position.Y == 1))
             {
-                flag = true;
+                onTargetCells = true;
             }
-            if (!flag)
+            if (!onTargetCells)
             {
                 return false;
             }
